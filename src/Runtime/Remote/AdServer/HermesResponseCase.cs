@@ -1,0 +1,9 @@
+namespace Torlara.Remote.AdServer
+{
+    internal enum HermesResponseCase {
+        Success,
+        Fail,
+        Timeout,
+        NoInventory
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Torlara.NetSpeedTestTools
+{
+    internal class SpeedTestResult
+    {
+        internal Action<NetSpeedTestResultValues> resultValues;
+    }
+
+    
+}

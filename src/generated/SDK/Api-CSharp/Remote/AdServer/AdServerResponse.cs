@@ -1,0 +1,13 @@
+namespace Torlara.Remote.AdServer
+{
+	internal class AdServerResponse
+    {
+        public AdServerResponseValues responseValues;
+
+        internal AdServerResponse(AdServerResponseValues values)
+        {
+            responseValues = values;
+        }
+
+    }
+}
