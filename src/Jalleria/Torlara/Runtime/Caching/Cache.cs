@@ -40,7 +40,7 @@ namespace Torlara.Runtime.Caching {
         
         internal void HandleOnAdImageDownloaded(int index)
         {
-            for(int i=0; i<7;i++)
+            for(int i=0; i<cachables.Length;i++)
             {
                 cachables[i].OnDownloaded();
                 requestedIDs.Add(i + 1);

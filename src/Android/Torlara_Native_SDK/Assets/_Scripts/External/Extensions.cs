@@ -1,7 +1,6 @@
 using System.Net;
 using System.Timers;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace Torlara
 {

@@ -138,7 +138,7 @@ namespace Torlara.Domain.Environment
             campaign = Campaign.CreateFromJSONResponse(stubCampaignString);
             campaign.InjectCache(cache);
             SDK.SetSDKState(SDK.SDKState.Initialized);
-            SDK.Events.CampaignFetch();
+            Events.CampaignFetch();
             AttemptCampaignDownload();
         }
 
@@ -168,12 +168,13 @@ namespace Torlara.Domain.Environment
                 campaign = Campaign.CreateFromJSONResponse(response.responseValues.JSONResponse);
                 campaign.InjectCache(cache);
                 SDK.SetSDKState(SDK.SDKState.Initialized);
-                SDK.Events.CampaignFetch();
+                Events.CampaignFetch();
                 AttemptCampaignDownload();
             }
             else
             {
                 Console.Error("No inventory!");
+                Events.CampaignNotAvailable();
             }
         }
 
