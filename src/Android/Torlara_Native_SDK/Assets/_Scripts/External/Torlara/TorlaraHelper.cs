@@ -60,7 +60,7 @@ namespace Torlara
 
         public void QuitGame()
         {
-            if (isInit == true && ConnectivityChecker.IsOnline)
+            if (isInit == true)
             {
                 SDK.QuitGame();
                 StartCoroutine(DelayedQuit());                
