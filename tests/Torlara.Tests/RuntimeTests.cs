@@ -1,0 +1,121 @@
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Torlara.DataAccess;
+using Torlara.Domain.Ads;
+using Torlara.Runtime.Caching;
+using Torlara.Runtime.Display;
+using Torlara.Runtime.Display.Data;
+using Torlara.Runtime.Info;
+using UnityEngine;
+using Xunit;
+
+namespace Torlara.Tests
+{
+    public class RuntimeTests
+    {
+        public RuntimeTests()
+        {
+            Sandbox.Ensure();
+        }
+
+        private static ViewableSet Viewings(string campaignID, float seconds)
+        {
+            Viewable viewable = new Viewable(campaignID, null);
+            viewable.IncrementDuration(seconds);
+            ViewableSet set = new ViewableSet();
+            set.Include(viewable);
+            return set;
+        }
+
+        [Fact]
+        public void SessionKeepsTheMergedViewingTimesOfEachLevelThatHadDisplays()
+        {
+            WinEditorSession session = new WinEditorSession("session-game");
+            AdDisplay.Events.AdDisplayDeactivated(1, Viewings("camp", 2));
+            AdDisplay.Events.AdDisplayDeactivated(1, Viewings("camp", 3));
+            Torlara.Events.SceneLoaded();
+            Torlara.Events.SceneLoaded();
+            AdDisplay.Events.AdDisplayDeactivated(1, Viewings("camp", 1.5f));
+            session.End();
+            AdDisplay.Events.AdDisplayDeactivated(1, Viewings("camp", 9));
+
+            string text = session.GetAsJSON();
+            JObject json = JObject.Parse(text);
+            Assert.Equal(2, session.GetLevelCount());
+            Assert.DoesNotContain("\n", text);
+            Assert.Equal("camp>5", (string)json["levels"]["0"]);
+            Assert.Equal("camp>1.5", (string)json["levels"]["2"]);
+            Assert.Equal(new object[] { "session-game", "WinEditor", SDK.SDKVersion }, new object[] { (string)json["gameID"], (string)json["platform"], (string)json["sdkVersion"] });
+            Assert.True((long)json["endTime"] >= (long)json["startTime"]);
+        }
+
+        [Fact]
+        public void StoredSessionsAreReadBackOneALineThenCleared()
+        {
+            LocalData.ClearBackup();
+            Assert.Equal(BackupReadResultScenario.FileNotFound, LocalData.ReadBackup().resultScenario);
+
+            LocalData.WriteSessionJSON("{\"a\":1}");
+            LocalData.WriteSessionJSON("{\"b\":2}");
+            BackupReadResult result = LocalData.ReadBackup();
+            LocalData.ClearBackup();
+
+            Assert.Equal(BackupReadResultScenario.FileParsingSuccess, result.resultScenario);
+            Assert.Equal(new[] { "{\"a\":1}", "{\"b\":2}", "" }, result.content);
+            Assert.False(File.Exists(LocalPaths.dataPath));
+        }
+
+        [Fact]
+        public void CacheLoadsTheDownloadedAdOnceItsFileCanBeRead()
+        {
+            Campaign campaign = Sandbox.Campaign("cached");
+            Cache cache = new Cache();
+            campaign.InjectCache(cache);
+            File.Delete(campaign.Ads[0].LocalPath);
+            int cachedID = 0;
+            Cache.Events.AdCachedEventHandler onCached = (id, cachable) => cachedID = id;
+            Cache.Events.OnAdCached += onCached;
+
+            campaign.HandleOnAdImageDownloaded(campaign.Ads[0]);
+            Sandbox.RunFrames(2);
+            Assert.Null(campaign.AdIcon);
+
+            byte[] icon = { 1, 2, 3 };
+            File.WriteAllBytes(campaign.Ads[0].LocalPath, icon);
+            Sandbox.RunFrames(2);
+            Cache.Events.OnAdCached -= onCached;
+            cache.HandleOnLifecycleQuit();
+
+            Assert.Equal(1, cachedID);
+            Assert.Equal(icon, campaign.AdIcon.GetRawTextureData());
+        }
+
+        [Fact]
+        public void DisplayHiddenUntilTheAdIsCachedThenShowsItAndReportsItsViewingsOnDeactivation()
+        {
+            GameObject billboard = new GameObject("billboard");
+            billboard.SetActive(false);
+            Renderer renderer = billboard.AddComponent<Renderer>();
+            Texture2D defaultTexture = new Texture2D(1, 1);
+            renderer.material.mainTexture = defaultTexture;
+            billboard.AddComponent<AdDisplay>().VisibleOnlyOnAdLoad = true;
+            billboard.SetActive(true);
+            Assert.False(renderer.enabled);
+            Assert.Same(defaultTexture, renderer.material.mainTexture);
+
+            Texture2D adTexture = new Texture2D(1, 1);
+            Cachable cachable = new Cachable("icon.png", "shown");
+            cachable.OnCached(adTexture);
+            Cache.Events.AdCached(1, cachable);
+            Assert.True(renderer.enabled);
+            Assert.Same(adTexture, renderer.material.mainTexture);
+
+            ViewableSet reported = null;
+            AdDisplay.Events.AdDisplayDeactivatedHandler onDeactivated = (id, set) => reported = set;
+            AdDisplay.Events.OnAdDisplayDeactivatedEvent += onDeactivated;
+            Object.Destroy(billboard);
+            AdDisplay.Events.OnAdDisplayDeactivatedEvent -= onDeactivated;
+            Assert.Equal("devAssignedTexture>0,shown>0", reported.ToString());
+        }
+    }
+}
