@@ -72,7 +72,7 @@ namespace Torlara.Tests.Jobs
             }
         }
 
-        private static int Count(StringBuilder output, string text)
+        internal static int Count(StringBuilder output, string text)
         {
             lock (output)
             {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Torlara.Tests.Jobs
 {
-    // One run online: start, wait, status, click, quit.
+    // One run online: start, click, pause and resume, a new level, quit.
     public class OnlineRun
     {
         internal readonly GameRun Run = new GameRun();
@@ -11,7 +11,7 @@ namespace Torlara.Tests.Jobs
 
         public OnlineRun()
         {
-            Output = Run.Play("wait 6", "status", "click", "wait 2", "quit");
+            Output = Run.Play("wait 6", "status", "click", "pause", "wait 2", "resume", "wait 6", "status", "level", "wait 3", "quit");
         }
     }
 
@@ -55,6 +55,30 @@ namespace Torlara.Tests.Jobs
             Assert.False(File.Exists(run.TorlaraFile("prophet/job-game.txt")));
             Assert.EndsWith("The game quit.", output.Trim());
         }
+
+        [Fact]
+        public void PauseUploadsTheSessionIntoStandbyAndResumeShowsANewlyFetchedAd()
+        {
+            string paused = output.Substring(output.IndexOf("> pause"));
+            string resumed = output.Substring(output.IndexOf("> resume"));
+
+            Assert.True(paused.IndexOf("Current session info upload attempt successful.") < paused.IndexOf("SDK state changed to Standby"), paused);
+            Assert.Contains("Requesting ads...", resumed);
+            Assert.Contains("Event: OnCampaignCached", resumed);
+            Assert.Contains("state=Initialized billboard=ad", resumed);
+            Assert.Equal(2, GameRun.Count(run.ServerOutput, "/api/v4/hermes"));
+            Assert.Equal(2, GameRun.Count(run.ServerOutput, "/api/v4/sessions"));
+        }
+
+        [Fact]
+        public void SessionKeepsEachLevelsViewingTimes()
+        {
+            string server = run.ServerOutput.ToString();
+            string lastSession = server.Substring(server.LastIndexOf("/api/v4/sessions"));
+
+            Assert.Contains("2 level(s) had TORLARA ad displays", output);
+            Assert.Matches("\"0\":\"[^\"]*campaign-torlara-demo>[0-9.]+\",\"1\":\"[^\"]*campaign-torlara-demo>", lastSession);
+        }
     }
 
     public class JobTests
@@ -74,6 +98,19 @@ namespace Torlara.Tests.Jobs
         }
 
         [Fact]
+        public void PauseWhenTheSpeedTestFoundTheNetworkOfflineStoresTheSession()
+        {
+            GameRun run = new GameRun();
+            string output = run.Play("wait 6", "pause", "wait 1", "resume", "wait 1.5", "status", GameRun.StopServer, "wait 12", "pause", "wait 1", "quit");
+            string paused = output.Substring(output.LastIndexOf("> pause"));
+
+            Assert.Contains("Failed after 3 attemps", output);
+            Assert.DoesNotContain("Failed to upload", paused);
+            Assert.True(paused.IndexOf("Offline session save success.") < paused.IndexOf("SDK state changed to Standby"), paused);
+            Assert.StartsWith("{\"gameID\":\"job-game\"", File.ReadAllText(run.TorlaraFile("prophet/job-game.txt")));
+        }
+
+        [Fact]
         public void NoInventoryRaisesCampaignNotAvailable()
         {
             string output = new GameRun(hasCampaign: false).Play("wait 5", "status", "quit");
@@ -90,8 +127,8 @@ namespace Torlara.Tests.Jobs
             string output = run.Play("wait 15", "status", "quit");
 
             Assert.Contains("\"impressionsShown\":1", File.ReadAllText(run.TorlaraFile("prophet/campaign-torlara-demo.txt")));
-            Assert.Contains("/api/v4/hermes", run.ServerOutput.ToString().Substring(run.ServerOutput.ToString().IndexOf("/api/v4/hermes") + 1));
-            Assert.True(output.Split(new[] { "Event: OnCampaignCached" }, System.StringSplitOptions.None).Length > 2, output);
+            Assert.True(GameRun.Count(run.ServerOutput, "/api/v4/hermes") >= 2);
+            Assert.True(GameRun.Count(run.GameOutput, "Event: OnCampaignCached") >= 2, output);
         }
     }
 }

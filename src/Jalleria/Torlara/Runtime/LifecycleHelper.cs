@@ -15,6 +15,26 @@ namespace Torlara.Runtime
             instance = helperObject.AddComponent<LifecycleHelper>();
         }
 
+        // Unity's messages: the application is paused or resumed, and a level was loaded.
+        private void OnApplicationPause(bool paused)
+        {
+            if (paused)
+            {
+                Events.LifecyclePaused();
+                SDK.AttemptStandBy();
+            }
+            else
+            {
+                SDK.ReInit();
+                Events.LifecycleResumed();
+            }
+        }
+
+        private void OnLevelWasLoaded(int level)
+        {
+            Torlara.Events.SceneLoaded();
+        }
+
         internal static void Quit()
         {
             Events.LifecycleQuit();

@@ -45,7 +45,7 @@ namespace Torlara.Utils
 
                 if (wrappedCoroutineMethod != null && wrappedCoroutineMethod.MoveNext())
                 {
-                    yield return wrappedCoroutineMethod.Current;
+                    if (running) yield return wrappedCoroutineMethod.Current;
                 }
                 else
                 {

@@ -13,6 +13,7 @@ using System.Collections.Specialized;
 using Torlara.Domain.Ads;
 using Torlara.Runtime.Caching;
 using System.Threading;
+using Torlara.NetSpeedTestTools;
 
 namespace Torlara.Domain.Environment
 {
@@ -44,6 +45,7 @@ namespace Torlara.Domain.Environment
 
             this.cache = new Cache();
 
+            StartNetSpeedTests();
 			AttemptCreateOnlineCampaign();
             ManageOfflineSessions();
         }
@@ -56,6 +58,7 @@ namespace Torlara.Domain.Environment
             Console.Log("Initializing platform client...");
             InitSession(gameID);
             Console.Log("Starting network speed tests...");
+            StartNetSpeedTests();
             AttemptCreateOnlineCampaign();
             ManageOfflineSessions();
         }
@@ -71,6 +74,19 @@ namespace Torlara.Domain.Environment
 
             AttemptCreateOnlineCampaign();
             ManageOfflineSessions();
+        }
+
+        private void StartNetSpeedTests()
+        {
+            new NetSpeedTestResource().RunSpeedTest(NetSpeedTestOptions.Default(), new SpeedTestResult()
+            {
+                resultValues = (result) =>
+                {
+                    if (!result.success) SetNetworkState(SDK.NetworkState.Offline);
+                    else if (result.speedInMbps < minNetSpeedRequired) SetNetworkState(SDK.NetworkState.LowBandwidth);
+                    else SetNetworkState(SDK.NetworkState.HighBandwidth);
+                }
+            });
         }
         #region Offline session management
 
