@@ -117,5 +117,28 @@ namespace Torlara.Tests
             AdDisplay.Events.OnAdDisplayDeactivatedEvent -= onDeactivated;
             Assert.Equal("devAssignedTexture>0,shown>0", reported.ToString());
         }
+
+        [Fact]
+        public void LogsAreKeptWhenHiddenAndGivenWithTheSessionEndMarker()
+        {
+            StringWriter shown = new StringWriter();
+            TextWriter standardOutput = System.Console.Out;
+            System.Console.SetOut(shown);
+            Torlara.Console.Disable();
+            Torlara.Console.Log("hidden message");
+            Torlara.Console.Enable();
+            Torlara.Console.Log("shown message");
+            System.Console.SetOut(standardOutput);
+
+            string logs = Torlara.Console.GetLogs();
+            Assert.Equal("TORLARA : shown message" + System.Environment.NewLine, shown.ToString());
+            Assert.Contains("hidden message\nshown message\n***TORLARA_SESSION_ENDED AT ", logs);
+        }
+
+        [Fact]
+        public void SdkFactsAreItsVersionContactAndGithub()
+        {
+            Assert.Equal(new[] { "4.6.2", "info@sdk-vendor.example", "http://www.github.com/sdk-vendor" }, new[] { SDK.SDKVersion, SDK.ContactEmail, SDK.GithubURL });
+        }
     }
 }
