@@ -111,6 +111,20 @@ namespace Torlara.Tests.Jobs
         }
 
         [Fact]
+        public void SessionsThatFailToUploadAreStoredAndKeptUntilTheyCanBe()
+        {
+            GameRun run = new GameRun();
+            string output = run.Play("wait 6", "status", GameRun.StopServer, "wait 3", "pause", "wait 2", "resume", "wait 3", "quit");
+            string[] stored = File.ReadAllLines(run.TorlaraFile("prophet/job-game.txt"));
+
+            Assert.Contains("Failed to upload session data", output);
+            Assert.Contains("No inventory!", output.Substring(output.IndexOf("> resume")));
+            Assert.Contains("Some offline session(s) could not be uploaded.", output);
+            Assert.Equal(2, stored.Length);
+            Assert.Contains("campaign-torlara-demo>", stored[0]);
+        }
+
+        [Fact]
         public void NoInventoryRaisesCampaignNotAvailable()
         {
             string output = new GameRun(hasCampaign: false).Play("wait 5", "status", "quit");

@@ -32,7 +32,7 @@ namespace Torlara.Remote.SessionUpload
 
         private void HandleOnUploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
-            if (!string.IsNullOrEmpty(e.Result))
+            if (e.Error == null && !e.Cancelled && !string.IsNullOrEmpty(e.Result))
             {
                 JSONObject response = new JSONObject(e.Result);
                 if (response["success"].ToString() == "true")

@@ -12,6 +12,7 @@ namespace Torlara.Remote.SessionUpload
 
         int currentIndex;
         bool anyFailed;
+        System.Collections.Generic.List<string> failedJSONs = new System.Collections.Generic.List<string>();
         Subscriptions.OnDoneHandler onDoneHandler;
 
         internal SessionUploadResource()
@@ -47,6 +48,7 @@ namespace Torlara.Remote.SessionUpload
             {
                 Console.Log("Upload for index " + currentIndex + " failed : " + response.GetContent());
                 anyFailed = true;
+                failedJSONs.Add(jsons[currentIndex]);
 
             }
             else
@@ -62,7 +64,7 @@ namespace Torlara.Remote.SessionUpload
             else
             {
                 if (anyFailed)
-                    onDoneHandler(SessionUploadResponse.Failure("Failed to upload one or more sessions"));
+                    onDoneHandler(SessionUploadResponse.Failure(string.Join("\n", failedJSONs)));
                 else
                     onDoneHandler(SessionUploadResponse.Success("All sessions uploaded successfully"));
             }

@@ -136,6 +136,7 @@ namespace Torlara.Domain.Environment
             if (response.GetScenario() == SessionUploadResponse.Scenario.Fail)
             {
                 Console.Log("Some offline session(s) could not be uploaded. They have been backed up and will be uploaded later.");
+                LocalData.WriteSessionJSON(response.GetContent());
             }
             else
             {

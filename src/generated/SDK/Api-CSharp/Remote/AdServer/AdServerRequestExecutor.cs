@@ -31,6 +31,12 @@ namespace Torlara.Remote.AdServer
 
         private void HandleOnUploadValuesCompleted(object sender, UploadValuesCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                response(new AdServerResponse(AdServerResponseValues.Fail()));
+                return;
+            }
+
             String resultString = Encoding.UTF8.GetString(e.Result);
             JSONObject resultJSON = new JSONObject(resultString);
 
