@@ -6,6 +6,7 @@ using Torlara.Runtime.Caching;
 using Torlara.Runtime.Display;
 using Torlara.Runtime.Display.Data;
 using Torlara.Runtime.Info;
+using Torlara.Scheduling;
 using UnityEngine;
 using Xunit;
 
@@ -133,6 +134,17 @@ namespace Torlara.Tests
             string logs = Torlara.Console.GetLogs();
             Assert.Equal("TORLARA : shown message" + System.Environment.NewLine, shown.ToString());
             Assert.Contains("hidden message\nshown message\n***TORLARA_SESSION_ENDED AT ", logs);
+        }
+
+        [Fact]
+        public void JobQueueGoesOnAfterAJobThatThrows()
+        {
+            bool ran = false;
+            JobQueue.Instance.Await(token => { throw new System.InvalidOperationException("failing job"); });
+            JobQueue.Instance.Await(token => { ran = true; token.Return(); });
+            Sandbox.RunFrames(2);
+
+            Assert.True(ran);
         }
 
         [Fact]

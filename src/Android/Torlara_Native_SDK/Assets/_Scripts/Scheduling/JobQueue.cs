@@ -67,8 +67,19 @@ namespace Torlara.Scheduling
 
                 isFree = false;
                 token = new Token(this);
-                queue[0](token);
-                queue.RemoveAt(0);
+                try
+                {
+                    queue[0](token);
+                }
+                catch
+                {
+                    isFree = true;
+                    throw;
+                }
+                finally
+                {
+                    queue.RemoveAt(0);
+                }
             }
         }
 

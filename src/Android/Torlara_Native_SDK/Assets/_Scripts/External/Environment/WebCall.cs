@@ -87,6 +87,9 @@ namespace Torlara
                         if (args.Cancelled) return;
                         if (args.Error.IsNotNull())
                         {
+                            wc.Terminate();
+                            t.Terminate();
+                            token.Return();
                             callback(false, args.Error.Message);
                             return;
                         }
