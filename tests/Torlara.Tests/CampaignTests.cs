@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Torlara.DataAccess;
 using Torlara.Domain.Ads;
+using Torlara.Runtime.Caching;
 using Torlara.Utils;
 using Xunit;
 
@@ -59,6 +60,20 @@ namespace Torlara.Tests
 
             Assert.Equal(frequencyCap, campaign.FrequencyCap);
             Assert.Equal(daysAgo == 0, File.Exists(ImpressionsPath(id)));
+            campaign.SaveImpressions();
+            Assert.Contains("\"impressionsShown\":" + (daysAgo == 0 ? impressionsShown : 0), File.ReadAllText(ImpressionsPath(id)));
+        }
+
+        [Fact]
+        public void CampaignWithAnUnparsableAdCountHasNoAdsToCacheShowOrDownload()
+        {
+            Campaign campaign = Sandbox.Campaign("no-ads", ", \"adCount\": \"many\"");
+            campaign.InjectCache(new Cache());
+            new TorlaraCampaignDownloadResource(campaign).DownloadCampaign();
+
+            Assert.Equal(0, campaign.AdCount);
+            Assert.True(campaign.IsEmpty);
+            Assert.Null(campaign.AdIcon);
         }
 
         [Fact]

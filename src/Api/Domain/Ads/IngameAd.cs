@@ -184,7 +184,7 @@ namespace Torlara.Domain.Ads
             retVal.desc = jobj["desc"].ToString().Split(new char[] { '"' })[1];
 
 
-            retVal.torlaraAds[0] = IngameAd.FromParams(1, retVal.iconUrl, retVal.appUrl);
+            if (retVal.adCount > 0) retVal.torlaraAds[0] = IngameAd.FromParams(1, retVal.iconUrl, retVal.appUrl);
             retVal.campaignBuffer = ImpressionBuffer.FromCampaign(retVal);
 
             Utils.BerkleyTime.SyncWithCorrectTimestamp(retVal.serverDate);
@@ -222,6 +222,7 @@ namespace Torlara.Domain.Ads
                 }
                 else
                 {
+                    oldImpressionsSet = null;
                     try
                     {
                         System.IO.File.Delete(fullImpressionsPath);
@@ -274,7 +275,7 @@ namespace Torlara.Domain.Ads
         {
             get
             {
-                if (cache != null && cache.IsAdCachedForID(1))
+                if (cache != null && !IsEmpty && cache.IsAdCachedForID(1))
                 {
                     return cache.GetCachableByID(1).AdTexture;
                 }

@@ -16,6 +16,7 @@ namespace Torlara.Domain.Ads
         public void DownloadCampaign()
         {
             IngameAd[] ads = assignedCampaign.Ads;
+            if (ads.Length == 0) return;
             List<TorlaraAdDownloadExecutor> downloadExecutors = new List<TorlaraAdDownloadExecutor>();
 
             downloadExecutors.Add(new TorlaraAdDownloadExecutor());
