@@ -92,6 +92,27 @@ namespace Torlara.Tests
         }
 
         [Fact]
+        public void CacheMarksOnlyTheDownloadedAdAndGoesPastARepeatedRequest()
+        {
+            Campaign campaign = Sandbox.Campaign("two-ads", ", \"adCount\": 2");
+            campaign.Ads[1] = IngameAd.FromParams(2, "http://ads-server.example:9500/icons/second.png", campaign.appUrl);
+            Cache cache = new Cache();
+            campaign.InjectCache(cache);
+            File.WriteAllBytes(campaign.Ads[0].LocalPath, new byte[] { 1 });
+            File.WriteAllBytes(campaign.Ads[1].LocalPath, new byte[] { 2 });
+
+            campaign.HandleOnAdImageDownloaded(campaign.Ads[0]);
+            campaign.RequestCachingForID(1);
+            Assert.False(cache.GetCachableByID(2).IsDownloaded);
+            campaign.HandleOnAdImageDownloaded(campaign.Ads[1]);
+            Sandbox.RunFrames(3);
+            cache.HandleOnLifecycleQuit();
+
+            Assert.True(campaign.IsAdCachedForID(1));
+            Assert.True(campaign.IsAdCachedForID(2));
+        }
+
+        [Fact]
         public void DisplayHiddenUntilTheAdIsCachedThenShowsItAndReportsItsViewingsOnDeactivation()
         {
             GameObject billboard = new GameObject("billboard");

@@ -40,11 +40,8 @@ namespace Torlara.Runtime.Caching {
         
         internal void HandleOnAdImageDownloaded(int index)
         {
-            for(int i=0; i<cachables.Length;i++)
-            {
-                cachables[i].OnDownloaded();
-                requestedIDs.Add(i + 1);
-            }
+            cachables[index].OnDownloaded();
+            requestedIDs.Add(index + 1);
         }
        
         #region Daemon   
@@ -85,6 +82,10 @@ namespace Torlara.Runtime.Caching {
                         cachingCoRoutine.LazyCreate(ProcessCachingRequest(),
                             "AdLoadForIndex : " + requestedIDs[0], true);
 
+                    }
+                    else if (!cachable.IsCaching)
+                    {
+                        requestedIDs.RemoveAt(0);
                     }
                 }
                 yield return new WaitForSeconds(duration);
