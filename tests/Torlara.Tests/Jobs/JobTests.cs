@@ -125,6 +125,16 @@ namespace Torlara.Tests.Jobs
         }
 
         [Fact]
+        public void AdThatFailsToDownloadIsNotCachedOrShown()
+        {
+            string output = new GameRun(campaign => campaign["iconUrl"] = "http://ads-server.example:9500/missing.png").Play("wait 5", "status", "quit");
+
+            Assert.DoesNotContain("Ad Texture found/downloaded", output);
+            Assert.DoesNotContain("Event: OnCampaignCached", output);
+            Assert.Contains("state=Initialized billboard=default", output);
+        }
+
+        [Fact]
         public void NoInventoryRaisesCampaignNotAvailable()
         {
             string output = new GameRun(hasCampaign: false).Play("wait 5", "status", "quit");

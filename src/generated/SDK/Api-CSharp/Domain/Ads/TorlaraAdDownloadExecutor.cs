@@ -23,7 +23,7 @@ namespace Torlara.Domain.Ads
 
             webClient.DownloadFileCompleted += (object sender, System.ComponentModel.AsyncCompletedEventArgs e) =>
             {
-                invokingCampaignDownloadResource.AdDownloaded(torlaraAdToDownload);
+                if (e.Error == null && !e.Cancelled) invokingCampaignDownloadResource.AdDownloaded(torlaraAdToDownload);
             };
 
             webClient.DownloadFileAsync(new Uri(torlaraAdToDownload.ServerPath), LocalPaths.hermesDirectory + torlaraAdToDownload.FileName);
