@@ -51,6 +51,17 @@ namespace Torlara.Tests
         }
 
         [Fact]
+        public void MergedViewingsAddUpAndLeaveBothSetsAsTheyWere()
+        {
+            ViewableSet first = Viewings("camp", 2);
+            ViewableSet second = Viewings("camp", 3);
+
+            Assert.Equal("camp>5", first.Add(second).ToString());
+            Assert.Equal(new[] { "camp>2", "camp>3" }, new[] { first.ToString(), second.ToString() });
+            Assert.Equal("", new ViewableSet().ToString());
+        }
+
+        [Fact]
         public void StoredSessionsAreReadBackOneALineThenCleared()
         {
             LocalData.ClearBackup();

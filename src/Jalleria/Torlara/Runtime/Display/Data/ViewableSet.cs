@@ -23,7 +23,7 @@ namespace Torlara.Runtime.Display.Data
             }
             else if (index >= 0)
             {
-                viewables[index].IncrementDuration(aViewable.Duration);
+                viewables[index] = viewables[index].Add(aViewable);
             }
         }
 
@@ -89,7 +89,7 @@ namespace Torlara.Runtime.Display.Data
             {
                 ret += viewable.ID + ">" + viewable.Duration + ",";
             }
-            ret = ret.Substring(0, ret.Length - 1); //Remove the last comma
+            if (ret.Length > 0) ret = ret.Substring(0, ret.Length - 1); //Remove the last comma
             return ret;
 
         }
