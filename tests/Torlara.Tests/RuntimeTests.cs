@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Torlara.DataAccess;
 using Torlara.Domain.Ads;
@@ -144,16 +145,21 @@ namespace Torlara.Tests
             Assert.Same(adTexture, renderer.material.mainTexture);
 
             ViewableSet reported = null;
-            AdDisplay.Events.AdDisplayDeactivatedHandler onDeactivated = (id, set) => reported = set;
+            AdDisplay.Events.AdDisplayDeactivatedHandler onDeactivated = (id, set) => reported = reported ?? set;
             AdDisplay.Events.OnAdDisplayDeactivatedEvent += onDeactivated;
+            billboard.SetActive(false);
+            billboard.SetActive(true);
             Object.Destroy(billboard);
             AdDisplay.Events.OnAdDisplayDeactivatedEvent -= onDeactivated;
             Assert.Equal("devAssignedTexture>0,shown>0", reported.ToString());
+            Assert.Same(defaultTexture, renderer.material.mainTexture);
         }
 
         [Fact]
         public void LogsAreKeptWhenHiddenAndGivenWithTheSessionEndMarker()
         {
+            typeof(Torlara.Console).GetField("stringBuilder", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Assert.StartsWith("***TORLARA_SESSION_ENDED AT ", Torlara.Console.GetLogs());
             StringWriter shown = new StringWriter();
             TextWriter standardOutput = System.Console.Out;
             System.Console.SetOut(shown);

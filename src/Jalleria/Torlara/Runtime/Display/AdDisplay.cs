@@ -45,7 +45,7 @@ namespace Torlara.Runtime.Display
         {
             _renderer = this.GetComponent<Renderer>();
             _gameObjectName = this.gameObject.name;
-            _defaultTexture = _renderer.material.mainTexture as Texture2D;
+            if (_defaultTexture == null) _defaultTexture = _renderer.material.mainTexture as Texture2D;
         }
         void Activate()
         {

@@ -70,6 +70,7 @@ namespace Torlara
 
         private static void AddEndMarker()
         {
+            EnsureBuilder();
 
             stringBuilder.Append("***TORLARA_SESSION_ENDED AT " + Utils.BerkleyTime.GetUTCNow().ToString()+"***");
         }
