@@ -39,6 +39,22 @@ namespace Torlara.Tests
         }
 
         [Fact]
+        public void OnlineCheckIsTrueWithTheServerAndFalseWithout()
+        {
+            GameRun run = new GameRun();
+            run.StartServer();
+            try
+            {
+                Assert.True(OnlineCheck(run.port));
+            }
+            finally
+            {
+                run.server.Kill();
+            }
+            Assert.False(OnlineCheck(ClosedPort()));
+        }
+
+        [Fact]
         public void FailedCallAnswersOnceAndFreesTheClientForTheNextCall()
         {
             string unreachable = "http://127.0.0.1:" + ClosedPort() + "/json";

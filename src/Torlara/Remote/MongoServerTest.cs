@@ -11,12 +11,18 @@ namespace Torlara.Remote {
             webClient.UploadValuesCompleted += WebClient_UploadValuesCompleted;
             NameValueCollection valuesToUpload = new NameValueCollection();
             valuesToUpload.Add("message", "hi");
-            webClient.Headers.Add("Content-Type", "application/json");
+            webClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
             webClient.UploadValuesAsync(new System.Uri(Torlara.Remote.TorlaraRemoteGlossary.clickReportRoute), valuesToUpload);
         }
 
         private void WebClient_UploadValuesCompleted(object sender, UploadValuesCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                Events.TestDone(false, this);
+                return;
+            }
+
             Console.Log(Encoding.UTF8.GetString(e.Result));
             if (!string.IsNullOrEmpty(Encoding.UTF8.GetString(e.Result)))
             {

@@ -23,8 +23,8 @@ namespace Torlara.Tests.Jobs
         internal readonly string GameID = "job-game";
         internal StringBuilder ServerOutput = new StringBuilder();
         internal StringBuilder GameOutput;
-        private Process server;
-        private int port;
+        internal Process server;
+        internal int port;
 
         // The ad server's data: the shipped campaign with these fields changed, or no campaign at all.
         internal GameRun(Action<JObject> changeCampaign = null, bool hasCampaign = true)
