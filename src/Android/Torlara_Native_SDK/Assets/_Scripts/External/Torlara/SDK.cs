@@ -287,7 +287,7 @@ namespace Torlara
 
         internal static void AttemptTerminate()
         {
-            sessionDurationAdjuster += Time.time;
+            sessionDurationAdjuster = Time.time;
             SetSDKState(SDKState.Closing);
             runtimeClient.Terminate();
         }
@@ -296,7 +296,7 @@ namespace Torlara
         {
             if (!IsSDKState(SDKState.Initialized)) return;
 
-            sessionDurationAdjuster += Time.time;
+            sessionDurationAdjuster = Time.time;
             SetSDKState(SDKState.Closing);
             runtimeClient.StandBy();
         }
