@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Torlara.Remote;
 using Torlara.Tests.Jobs;
@@ -14,15 +13,6 @@ namespace Torlara.Tests
         public RemoteTests()
         {
             Sandbox.Ensure();
-        }
-
-        private static int ClosedPort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private static bool OnlineCheck(int proxyPort)
@@ -51,13 +41,13 @@ namespace Torlara.Tests
             {
                 run.server.Kill();
             }
-            Assert.False(OnlineCheck(ClosedPort()));
+            Assert.False(OnlineCheck(GameRun.FreePort()));
         }
 
         [Fact]
         public void FailedCallAnswersOnceAndFreesTheClientForTheNextCall()
         {
-            string unreachable = "http://127.0.0.1:" + ClosedPort() + "/json";
+            string unreachable = "http://127.0.0.1:" + GameRun.FreePort() + "/json";
             int firstAnswers = 0, secondAnswers = 0;
             new WebCall.Builder(unreachable).Build().AwaitResponse((success, response) => Interlocked.Increment(ref firstAnswers), 1000);
             new WebCall.Builder(unreachable).Build().AwaitResponse((success, response) => Interlocked.Increment(ref secondAnswers), 1000);

@@ -83,12 +83,19 @@ namespace Torlara.Tests.Jobs
             }
         }
 
-        internal void StartServer()
+        // A loopback port that nothing listens on now.
+        internal static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int free = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return free;
+        }
+
+        internal void StartServer()
+        {
+            port = FreePort();
             server = Start("stubs/AdServer/bin/CONFIG/net48/AdServer.exe", port + " \"" + DataFolder + "\"", ServerOutput);
             WaitFor(() => Count(ServerOutput, "listening") > 0, "the ad server stand-in");
         }
