@@ -20,8 +20,8 @@ namespace Torlara
         {
             if (instance.IsNull())
             {
-                GameObject scheduler = new GameObject("TORLARA_CONNECTIVITY_CHECKER");
-                instance = scheduler.AddComponent<ConnectivityChecker>();
+                GameObject checkerObject = new GameObject("TORLARA_CONNECTIVITY_CHECKER");
+                instance = checkerObject.AddComponent<ConnectivityChecker>();
             }
         }
 

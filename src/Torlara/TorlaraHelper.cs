@@ -18,9 +18,9 @@ namespace Torlara
                 if(FindObjectOfType<TorlaraHelper>().IsNotNull()) instance = FindObjectOfType<TorlaraHelper>().GetComponent<TorlaraHelper>();
                 else
                 {
-                    GameObject plkGO = new GameObject("TORLARA_HELPER");
+                    GameObject helperObject = new GameObject("TORLARA_HELPER");
 
-                    instance = plkGO.AddComponent<TorlaraHelper>();                    
+                    instance = helperObject.AddComponent<TorlaraHelper>();                    
                 }
                 return instance;
             }

@@ -23,8 +23,8 @@ namespace Torlara
             {
                 if (instance == null)
                 {
-                    GameObject scheduler = new GameObject("WEBCLIENT_RESOURCE");
-                    instance = scheduler.AddComponent<WebClientResource>();
+                    GameObject resourceObject = new GameObject("WEBCLIENT_RESOURCE");
+                    instance = resourceObject.AddComponent<WebClientResource>();
                 }
                 return instance;
             }
