@@ -47,8 +47,6 @@ namespace UnityEngine
         }
     }
 
-    public enum TextureFormat { DXT5 = 12 }
-
     public class Texture : Object
     {
     }
@@ -58,8 +56,6 @@ namespace UnityEngine
         private readonly byte[] data;
 
         public Texture2D(int width, int height) { }
-
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { }
 
         internal Texture2D(byte[] data)
         {

@@ -100,8 +100,7 @@ namespace Torlara.Runtime.Caching {
             yield return imageLoader;
             if (string.IsNullOrEmpty(imageLoader.error))
             {
-                Texture2D loadedImage = new Texture2D(1, 1, TextureFormat.DXT5, false);
-                loadedImage = imageLoader.textureNonReadable;
+                Texture2D loadedImage = imageLoader.textureNonReadable;
                 cachables[indexToBeCached].OnCached(loadedImage);
                 requestedIDs.RemoveAt(0);
                 Console.Log("Cached ad");
